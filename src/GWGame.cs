@@ -944,7 +944,7 @@ namespace Alternex
         {
             GraphicsDevice.Clear(Color.Black);
 
-            MainSpriteBatch.Begin();
+            MainSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             switch (menuState)
             {
