@@ -33,29 +33,15 @@ namespace Alternex.Tests {
 			Assert.Equal(Color.Black, screen[100 * 1280 + 100]);
 			Assert.Contains(screen.Skip(670 * 1280).Take(20 * 1280), c => c.R > 60);
 
-			Click(100, 100);
-			Settle();
-			Assert.Equal(MenuState.MainMenu, GWGame.menuState);
-			Click(640, 300);
-			Settle();
-			Assert.Equal(MenuState.LevelSelection, GWGame.menuState);
-			Click(30, 20);
-			Settle();
-			Assert.Equal(MenuState.MainMenu, GWGame.menuState);
-			Click(640, 420);
-			Settle();
-			Assert.Equal(MenuState.Scoreboard, GWGame.menuState);
-			Click(640, 420);
-			Settle();
-			Click(640, 480);
-			Settle();
-			Assert.Equal(MenuState.Credits, GWGame.menuState);
-			Click(640, 480);
-			Settle();
-			Assert.Equal(MenuState.MainMenu, GWGame.menuState);
-			Click(640, 360);
-			Settle();
-			Assert.Equal(MenuState.Playing, GWGame.menuState);
+			// Each click and the screen that it leads to.
+			int[,] clicks = { { 100, 100 }, { 640, 300 }, { 30, 20 }, { 640, 420 }, { 640, 420 }, { 640, 480 }, { 640, 480 }, { 640, 360 } };
+			MenuState[] screens = { MenuState.MainMenu, MenuState.LevelSelection, MenuState.MainMenu, MenuState.Scoreboard,
+				MenuState.MainMenu, MenuState.Credits, MenuState.MainMenu, MenuState.Playing };
+			for (int i = 0; i < screens.Length; i++) {
+				Click(clicks[i, 0], clicks[i, 1]);
+				Settle();
+				Assert.Equal(screens[i], GWGame.menuState);
+			}
 			Assert.Equal(1, GWGame.tutorialStage);
 
 			GoTo(MenuState.MainMenu);
