@@ -216,7 +216,7 @@ namespace Alternex.Tests {
 			Assert.Equal(progress + 0.03, tech.ResearchProgress, 6);
 
 			double waste = tech.WasteRate, cost = tech.CostRate;
-			typeof(Technology).GetField("currentResearch", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tech, 100.0);
+			FinishResearch(tech);
 			Step();
 			UpgradeDialogue dialogue = Assert.IsType<UpgradeDialogue>(GWGame.dialogues.Single());
 			Assert.Same(tech, dialogue.AssociatedTech);
@@ -236,7 +236,7 @@ namespace Alternex.Tests {
 			Click(tech.MyButton.Position + new Vector2(37, 37));
 			Assert.Null(GWGame.activeTech);
 			Click(tech.ResearchButtons[1].Position + new Vector2(20, 12));
-			typeof(Technology).GetField("currentResearch", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tech, 100.0);
+			FinishResearch(tech);
 			Step();
 			Assert.Equal(1, tech.Level);
 			Assert.NotEqual("Undiscovered", tech.Name);

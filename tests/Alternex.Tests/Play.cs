@@ -45,6 +45,11 @@ namespace Alternex.Tests {
 			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 		}
 
+		// Brings a technology's research to the threshold, so that its next update levels it up.
+		protected static void FinishResearch(Technology tech) {
+			typeof(Technology).GetField("currentResearch", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tech, 100.0);
+		}
+
 		protected void Step(int updates = 1) {
 			for (int i = 0; i < updates; i++) {
 				total += TimeSpan.FromSeconds(1 / 60.0);
