@@ -64,13 +64,13 @@ namespace Alternex {
 
 		/// <summary>
 		/// Each supplier counts as one unit of power no matter its output. A small epsilon protects
-		/// against float error before truncation; for example, needs 2.9999 with 0 suppliers gives
+		/// against float error before rounding down; for example, needs 2.9999 with 0 suppliers gives
 		/// 3, and surplus supply gives a negative penalty.
 		/// </summary>
 		public int Penalty {
 			get {
 				double diff = powerNeeds - suppliers.Count;
-				int intDiff = (int) (diff + 0.0001);
+				int intDiff = (int) System.Math.Floor(diff + 0.0001);
 
 				return intDiff;
 			}

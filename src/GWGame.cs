@@ -1133,7 +1133,7 @@ namespace Alternex
 
                         FileStream fs2 = System.IO.File.Open(file, FileMode.Open);
 
-                        BinaryReader reader = new BinaryReader(fs2);
+                        using BinaryReader reader = new BinaryReader(fs2);
                         for (int i = 0; i < 10; i++)
                             highscores.Add(reader.ReadInt32());
                         reader.Close();
@@ -2038,7 +2038,7 @@ namespace Alternex
                         {
                             FileStream fs = System.IO.File.Open(file, FileMode.Open);
 
-                            BinaryReader reader = new BinaryReader(fs);
+                            using BinaryReader reader = new BinaryReader(fs);
                             for (int i = 0; i < 10; i++)
                                 highscores.Add(reader.ReadInt32());
                             reader.Close();

@@ -125,6 +125,11 @@ namespace Alternex.Tests {
 			Assert.Same(plant, city.Suppliers.Single());
 			Assert.Same(city, GWGame.connectors.Single().DemandCity);
 			Assert.Equal(0, city.Penalty);
+
+			// A second plant for the same city is a surplus, a negative penalty.
+			Build(tech, Place(TerrainType.Regular), city);
+			Assert.Equal(2, city.Suppliers.Count);
+			Assert.Equal(-1, city.Penalty);
 		}
 
 		[Fact]
