@@ -64,8 +64,8 @@ namespace Alternex {
 
 		/// <summary>
 		/// Each supplier counts as one unit of power no matter its output. A small epsilon protects
-		/// against float error before rounding down; for example, needs 2.9999 with 0 suppliers gives
-		/// 3, and surplus supply gives a negative penalty.
+		/// against float error before rounding down; for example, needs 2.9999 with 0 suppliers
+		/// gives 3, and surplus supply gives a negative penalty.
 		/// </summary>
 		public int Penalty {
 			get {
