@@ -70,9 +70,7 @@ namespace Alternex {
 		public int Penalty {
 			get {
 				double diff = powerNeeds - suppliers.Count;
-				int intDiff = (int) System.Math.Floor(diff + 0.0001);
-
-				return intDiff;
+				return (int) System.Math.Floor(diff + 0.0001);
 			}
 		}
 	}

@@ -566,7 +566,7 @@ namespace Alternex
                 // Starting power need rises with the city's order. With 7 cities the needs are
                 // 1.0, 1.14, 1.29 and so on up to 1.86, so later cities reach their next size
                 // sooner.
-                cities.Add(new City(new Vector2(testx + 280, testy), 1 + (double)i / (double)numCities));
+                cities.Add(new City(new Vector2(testx + 280, testy), 1 + (double)i / numCities));
             }
         }
 
@@ -653,24 +653,24 @@ namespace Alternex
             {
                 // The cover goes from clear to opaque over the fade-in phase. With up = 20, a
                 // countdown of 20 gives alpha 0 and a countdown of 1 gives alpha 242.
-                stateTransitionColor.A = (byte)(255 - (((double)transitionCountdownUp / (double)transitionUp) * 255));
+                stateTransitionColor.A = (byte)(255 - (((double)transitionCountdownUp / transitionUp) * 255));
                 transitionCountdownUp--;
             }
             else if (transitionCountdownHold > 0)
             {
-                stateTransitionColor.A = (byte)255;
+                stateTransitionColor.A = 255;
                 transitionCountdownHold--;
             }
             else if (transitionCountdownDown > 0)
             {
                 // The cover goes from opaque back to clear. With down = 20, a countdown of 20
                 // gives alpha 255 and a countdown of 1 gives alpha 12.
-                stateTransitionColor.A = (byte)(((double)transitionCountdownDown / (double)transitionDown) * 255);
+                stateTransitionColor.A = (byte)(((double)transitionCountdownDown / transitionDown) * 255);
                 transitionCountdownDown--;
             }
             else
             {
-                stateTransitionColor.A = (byte)(0);
+                stateTransitionColor.A = 0;
                 // Menu clicks are only accepted from here on.
                 stateChanging = false;
             }
@@ -2254,7 +2254,7 @@ namespace Alternex
                     "Click to start a new game on regular difficulty!") / 2,
                             1.0f, SpriteEffects.None, 0);
             }
-            else if (playerWaste < (double)25000)
+            else if (playerWaste < 25000)
             {
                 spriteBatch.DrawString(menuFontLarge, "Congratulations!",
                             new Vector2(640, 300), Color.White, 0, menuFontLarge.MeasureString("Congratulations.") / 2,
@@ -2280,7 +2280,7 @@ namespace Alternex
                     "and the entire world breathes easier.") / 2,
                             1.0f, SpriteEffects.None, 0);
             }
-            else if (playerWaste < (double)35000)
+            else if (playerWaste < 35000)
             {
                 spriteBatch.DrawString(menuFontLarge, "Well done.",
                             new Vector2(640, 300), Color.White, 0, menuFontLarge.MeasureString("Well done.") / 2,
@@ -2306,7 +2306,7 @@ namespace Alternex
                     "and the whole world benefits.") / 2,
                             1.0f, SpriteEffects.None, 0);
             }
-            else if (playerWaste < (double)70000)
+            else if (playerWaste < 70000)
             {
                 spriteBatch.DrawString(menuFontLarge, "\"We tried,\" they say.",
                             new Vector2(640, 300), Color.White, 0, menuFontLarge.MeasureString(
@@ -2490,7 +2490,7 @@ namespace Alternex
                 // opaque.
                 tempColor.A = buildingDisplayBackdropColor.A;
                 spriteBatch.Draw(buildingBackdropTex, plant.DrawingPosition - new Vector2(15, 15), tempColor);
-                tempColor.A = (byte)255;
+                tempColor.A = 255;
                 spriteBatch.Draw(powerPlantTex, plant.DrawingPosition, tempColor);
 
                 spriteBatch.Draw(plant.AssociatedTech.Icon, new Rectangle((int)(plant.DrawingPosition.X + 2),

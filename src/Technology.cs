@@ -231,8 +231,7 @@ namespace Alternex {
 		/// Only 1 to 10 have numerals; any other level returns an empty string.
 		/// </summary>
 		private string toRoman (int num) {
-			int x = num;
-			switch (x)
+			switch (num)
 			{
 				case 1:
 					return "I";
