@@ -94,7 +94,7 @@ namespace Alternex
         /// or more means the score did not reach the top ten, and DrawEndGame then shows no
         /// best-score banner.
         /// </summary>
-        private int isHighScore = 10;
+        private int highScorePlace = 10;
 
         public static int chosenLevel = 1;
         public static Nation nation;
@@ -388,7 +388,7 @@ namespace Alternex
         /// </summary>
         private void initGameVars(bool tutorial)
         {
-            isHighScore = 10;
+            highScorePlace = 10;
             tutorialDisplayStage = 20;
             seenPopGrowthWarning = false;
             gameState = GameState.Regular;
@@ -604,25 +604,25 @@ namespace Alternex
                 //Clumsy, but handles the guaranteed one technology of each type to start the game.
                 int idx = rand.Next(dirtyTechPool.Count);
                 TechType type = TechType.Dirty;
-                string test = dirtyTechPool[idx];
+                string techName = dirtyTechPool[idx];
                 if (i < 2)
                     dirtyTechPool.RemoveAt(idx);
                 if (i > 1)
                 {
                     type = TechType.Efficient;
                     idx = rand.Next(efficientTechPool.Count);
-                    test = efficientTechPool[idx];
+                    techName = efficientTechPool[idx];
                     efficientTechPool.RemoveAt(idx);
                 }
                 if (i > 3)
                 {
                     type = TechType.Clean;
                     idx = rand.Next(cleanTechPool.Count);
-                    test = cleanTechPool[idx];
+                    techName = cleanTechPool[idx];
                     cleanTechPool.RemoveAt(idx);
                 }
                 // The second argument is the slot index, from 0 to 5.
-                techs.Add(new Technology(type, i, test));
+                techs.Add(new Technology(type, i, techName));
             }
         }
 
@@ -2051,7 +2051,7 @@ namespace Alternex
                             FileStream fs2 = System.IO.File.Create(file);
 
                             BinaryWriter writer = new BinaryWriter(fs2);
-                            isHighScore = highscores.IndexOf((int)playerWaste);
+                            highScorePlace = highscores.IndexOf((int)playerWaste);
                             for (int i = 0; i < 10; i++)
                                 writer.Write(highscores[i]);
 
@@ -2063,7 +2063,7 @@ namespace Alternex
                                 highscores.Add(25000 + i * 5000);
                             highscores.Add((int)playerWaste);
                             highscores.Sort();
-                            isHighScore = highscores.IndexOf((int)playerWaste);
+                            highScorePlace = highscores.IndexOf((int)playerWaste);
                             FileStream fs = System.IO.File.Create(file);
 
                             BinaryWriter writer = new BinaryWriter(fs);
@@ -2212,13 +2212,13 @@ namespace Alternex
         {
             spriteBatch.Draw(endGameTex, Vector2.Zero, Color.White);
             //Write the message here
-            if (isHighScore == 0)
+            if (highScorePlace == 0)
             {
                 spriteBatch.DrawString(menuHeadlineFont, "NEW BEST SCORE!",
                         new Vector2(640, 100), Color.Lime, 0, menuHeadlineFont.MeasureString("NEW BEST SCORE!") / 2,
                         1.0f, SpriteEffects.None, 0);
             }
-            else if (isHighScore < 10)
+            else if (highScorePlace < 10)
             {
                 spriteBatch.DrawString(menuHeadlineFont, "TOP TEN SCORE!",
                         new Vector2(640, 100), Color.Lime, 0, menuHeadlineFont.MeasureString("TOP TEN SCORE!") / 2,
@@ -2971,14 +2971,14 @@ namespace Alternex
                     symbol = "+";
                 }
                 // Totals the whole-unit power need, the same total that income is paid on.
-                int totalCities = 0;
+                int totalPowerNeeds = 0;
                 foreach (City myCity in cities)
                 {
-                    totalCities += (int)myCity.PowerNeeds;
+                    totalPowerNeeds += (int)myCity.PowerNeeds;
                 }
-                spriteBatch.DrawString(menuFontLarge, symbol + (incomeRatePerSecond * totalCities).ToString("f1"),
+                spriteBatch.DrawString(menuFontLarge, symbol + (incomeRatePerSecond * totalPowerNeeds).ToString("f1"),
                     new Vector2(150, 240), Color.Lime);
-                spriteBatch.DrawString(menuFont, totalCities.ToString("f0") + " * 5.0",
+                spriteBatch.DrawString(menuFont, totalPowerNeeds.ToString("f0") + " * 5.0",
                     new Vector2(170, 265), Color.Lime);
             }
 

@@ -315,7 +315,7 @@ namespace Alternex.Tests {
 				GWGame.secondsLeft = 0.01;
 				Step();
 				Assert.Equal(GameState.EndGame, GWGame.gameState);
-				Assert.Equal(ranks[i], (int)Field(game, "isHighScore"));
+				Assert.Equal(ranks[i], (int)Field(game, "highScorePlace"));
 				Assert.Equal(tables[i], Scores());
 				Click(640, 600);
 				Settle();
